@@ -270,7 +270,7 @@ namespace PribeVio
                 // Primer variants come only from the first row's primers, so all samples are
                 // treated as sharing one linker primer and one reverse primer; an empty sheet
                 // throws here at lstBarcode[0].
-                Nucleotide nuc = new Nucleotide();
+                SequenceCleanup nuc = new SequenceCleanup();
                 lstBarcode[0].linkerPrimerList = nuc.BuildReplacementSequences(lstBarcode[0].LinkerPrimerSequence);
                 lstBarcode[0].reversePrimerList = nuc.BuildReplacementSequences(lstBarcode[0].ReversePrimer);
             }
