@@ -645,9 +645,8 @@ namespace PribeVio
                 barcode = s.revBarcode;
                 int diff;
 
-                // If the barcode is not at position 0, up to five leading bases are dropped one at
-                // a time, testing after each drop, so a barcode starting at positions 1 to 5 is
-                // still found.
+                // If the barcode is not at position 0, positions 1 to 5 of the same reverse
+                // complement are tried, so a barcode starting there is still found.
                 if (seqrevcomp.StartsWith(barcode))
                 {
                     testpass = TestForPrimer(seqrevcomp.Substring(barcode.Length), reversePrimerList);
@@ -655,14 +654,18 @@ namespace PribeVio
                 }
                 else
                 {
-                    for(diff = 0; diff < 5; diff++)
+                    for(diff = 1; diff <= 5 && !testpass; diff++)
                     {
-                        seqrevcomp = seqrevcomp.Substring(1);
-                        if (seqrevcomp.StartsWith(barcode))
+                        if (seqrevcomp.Substring(diff).StartsWith(barcode))
                         {
-                            testpass = TestForPrimer(seqrevcomp.Substring(barcode.Length), reversePrimerList);
+                            testpass = TestForPrimer(seqrevcomp.Substring(diff + barcode.Length), reversePrimerList);
                         }
                     }
+                }
+                // The first candidate that passes its primer check is the answer.
+                if (testpass)
+                {
+                    break;
                 }
             }
             // Returns "" when no candidate passed its primer check.
@@ -713,20 +716,23 @@ namespace PribeVio
                 if (seqrevcomp.StartsWith(barcode))
                 {
 
-                    testpass = TestForPrimer(seqrevcomp.Substring(barcode.Length), reversePrimerList);
+                    testpass = TestForPrimer(seqrevcomp.Substring(barcode.Length), reverseprimers);
 
                 }
                 else
                 {
-                    for (int diff = 0; diff < 5; diff++)
+                    for (int diff = 1; diff <= 5 && !testpass; diff++)
                     {
-                        seqrevcomp = seqrevcomp.Substring(1);
-                        if (seqrevcomp.StartsWith(barcode))
+                        if (seqrevcomp.Substring(diff).StartsWith(barcode))
                         {
 
-                            testpass = TestForPrimer(seqrevcomp.Substring(barcode.Length), reversePrimerList);
+                            testpass = TestForPrimer(seqrevcomp.Substring(diff + barcode.Length), reverseprimers);
                         }
                     }
+                }
+                if (testpass)
+                {
+                    break;
                 }
             }
             if (!testpass)
@@ -860,9 +866,10 @@ namespace PribeVio
         {
             var st = new StringBuilder();
 
-            // Splitting on single spaces yields empty tokens for repeated or trailing spaces, and
-            // these are skipped; for example, "40 30 " becomes "I?".
-            foreach (string s in qual.Split(' '))
+            // Values are separated by any white space, line breaks included; the empty tokens
+            // that repeated or trailing separators yield are skipped, so "40 30\n20 10 \n"
+            // becomes "I?5+".
+            foreach (string s in qual.Split((char[])null))
             {
                 if (!String.IsNullOrEmpty(s))
                 {

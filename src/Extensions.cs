@@ -114,7 +114,8 @@ namespace PribeVio
                 return;
             }
             int i = 0;
-            foreach (TabPage t in tabCtrl.TabPages)
+            // A copy is enumerated, since the pages are moved while the loop runs.
+            foreach (TabPage t in tabCtrl.TabPages.Cast<TabPage>().ToList())
             {
                 if (i == index)
                 {

@@ -184,7 +184,7 @@ namespace PribeVio
                     {
                         foreach (DirectoryInfo subDi in diStartDir.GetDirectories())
                         {
-                            FindDirectory(subDi, DirName, ref di);
+                            FindDirectory(subDi, DirName, useWildcard, ref di);
                         }
                         return;
                     }

@@ -35,7 +35,9 @@ namespace PribeVio
         
         public static float HammingPercentage(string source, string target)
         {
-            float itemCount = HammingDistance(source, target) / source.Length * 100;
+            // HammingDistance is already the match percentage, so the mismatch percentage is
+            // what is left of 100.
+            float itemCount = 100 - HammingDistance(source, target);
             return itemCount;
         }
         public static float MatchingPercentage(string source, string target)

@@ -191,8 +191,8 @@ namespace PribeVio
         //this function is for the fasta format when the sample has already been separated
         public List<Sequence> ReadDataFile(string FastAFilename, List<Barcode> BarcodeList)
         {
-            // Builds one Sequence per header line. The line after each header is consumed so that
-            // the loop lands on the next header. No barcode matching is done here.
+            // Builds one Sequence per header line. The line after each header is kept as its bases,
+            // so the loop lands on the next header. No barcode matching is done here.
             List<Sequence> lstSequences = new List<Sequence>();
             try
             {
@@ -236,7 +236,7 @@ namespace PribeVio
                     seq.SeqHeader = line;
 
                     //form the sequence
-                    line = sr.ReadLine();
+                    seq.SeqData = sr.ReadLine();
                     lstSequences.Add(seq);
                 }
                 // Closing the reader also closes the streams beneath it, so the two later Close
@@ -268,8 +268,8 @@ namespace PribeVio
             try
             {
                 // A fastq record spans four lines: a header, the bases, a "+" separator and the
-                // qualities. Only the header is parsed here, so each Sequence carries
-                // header-derived fields alone.
+                // qualities. Only the header is parsed here; the bases and qualities are kept as
+                // read.
                 using (FileStream fs = File.Open(filename, FileMode.Open))
                 using (BufferedStream bs = new BufferedStream(fs))
                 using (StreamReader sr = new StreamReader(bs))
@@ -307,12 +307,12 @@ namespace PribeVio
                         seq.Read = "R1";
                         seq.SeqHeader = line;
                         //form the sequence
+                        seq.SeqData = sr.ReadLine();
+                        // These read the separator and keep the quality line. In a truncated last
+                        // record they return nulls, and the next ReadLine at the loop head ends
+                        // the loop.
                         line = sr.ReadLine();
-                        // Together with the ReadLine above, these consume the bases, separator and
-                        // quality lines. In a truncated last record they return nulls, and the
-                        // next ReadLine at the loop head ends the loop.
-                        line = sr.ReadLine();
-                        line = sr.ReadLine();
+                        seq.SeqQuality = sr.ReadLine();
                         lstSequences.Add(seq);
                     }
                 }
