@@ -209,7 +209,7 @@ namespace PribeVio
 
                 if (ext == ".txt")
                 {
-                    using (FileStream fs = File.Open(barcodeFile, FileMode.Open))
+                    using (FileStream fs = File.Open(barcodeFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
                         using (StreamReader sr = new StreamReader(fs))
                         {
@@ -353,6 +353,19 @@ namespace PribeVio
             }
             catch (Exception err)
             {
+                // The files already opened for earlier samples are closed before the error is
+                // passed on, so none is left open.
+                foreach (Barcode bc in lstBarcode)
+                {
+                    if (bc.R1OutFS != null)
+                    {
+                        bc.R1OutFS.Close();
+                    }
+                    if (bc.R2OutFS != null)
+                    {
+                        bc.R2OutFS.Close();
+                    }
+                }
                 throw;
             }
         }

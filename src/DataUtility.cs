@@ -193,11 +193,11 @@ namespace PribeVio
 
             // FileMode.Open requires both files to exist; otherwise the constructor throws
             // FileNotFoundException.
-            System.IO.FileStream inFS = new System.IO.FileStream(fastaFile, System.IO.FileMode.Open);
+            System.IO.FileStream inFS = new System.IO.FileStream(fastaFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
             System.IO.BufferedStream inBS = new System.IO.BufferedStream(inFS);
             System.IO.StreamReader inSR = new System.IO.StreamReader(inBS);
 
-            System.IO.FileStream inQualFS = new System.IO.FileStream(qualFile, System.IO.FileMode.Open);
+            System.IO.FileStream inQualFS = new System.IO.FileStream(qualFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
             System.IO.BufferedStream inQualBS = new System.IO.BufferedStream(inQualFS);
             System.IO.StreamReader inQualSR = new System.IO.StreamReader(inQualBS);
 
@@ -295,7 +295,7 @@ namespace PribeVio
             dt.Columns.Add("header", typeof(string));
             dt.Columns.Add("sequence", typeof(string));
 
-            System.IO.FileStream inFS = new System.IO.FileStream(fastaFile, System.IO.FileMode.Open);
+            System.IO.FileStream inFS = new System.IO.FileStream(fastaFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
             System.IO.BufferedStream inBS = new System.IO.BufferedStream(inFS);
             System.IO.StreamReader inSR = new System.IO.StreamReader(inBS);
 
@@ -375,7 +375,7 @@ namespace PribeVio
             dt.Columns.Add("header", typeof(string));
             dt.Columns.Add("qual", typeof(string));
 
-            System.IO.FileStream inQualFS = new System.IO.FileStream(qualFile, System.IO.FileMode.Open);
+            System.IO.FileStream inQualFS = new System.IO.FileStream(qualFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
             System.IO.BufferedStream inQualBS = new System.IO.BufferedStream(inQualFS);
             System.IO.StreamReader inQualSR = new System.IO.StreamReader(inQualBS);
 
@@ -449,7 +449,7 @@ namespace PribeVio
         /// </summary>
         public static DataTable ParseFastQToDataTable(string fastqFile, string tableName)
         {
-            System.IO.FileStream inFastqFS = new System.IO.FileStream(fastqFile, System.IO.FileMode.Open);
+            System.IO.FileStream inFastqFS = new System.IO.FileStream(fastqFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
             System.IO.BufferedStream inFastqBS = new System.IO.BufferedStream(inFastqFS);
             System.IO.StreamReader inFastqSR = new System.IO.StreamReader(inFastqBS);
 
@@ -497,7 +497,7 @@ namespace PribeVio
             // The table passed in must already have six columns in this order: header, full header
             // text, sequence, comment, quality, and a bool flag. Rows are appended and the
             // existing rows are kept.
-            System.IO.FileStream inFastqFS = new System.IO.FileStream(fastqFile, System.IO.FileMode.Open);
+            System.IO.FileStream inFastqFS = new System.IO.FileStream(fastqFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
             System.IO.BufferedStream inFastqBS = new System.IO.BufferedStream(inFastqFS);
             System.IO.StreamReader inFastqSR = new System.IO.StreamReader(inFastqBS);
 
@@ -856,7 +856,7 @@ namespace PribeVio
         /// </summary>
         public static DataTable ParsePacBioFastQToDataTable(string fastqFile, string tableName)
         {
-            System.IO.FileStream inFastqFS = new System.IO.FileStream(fastqFile, System.IO.FileMode.Open);
+            System.IO.FileStream inFastqFS = new System.IO.FileStream(fastqFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
             System.IO.BufferedStream inFastqBS = new System.IO.BufferedStream(inFastqFS);
             System.IO.StreamReader inFastqSR = new System.IO.StreamReader(inFastqBS);
 

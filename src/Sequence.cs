@@ -103,10 +103,12 @@ namespace PribeVio
             //sequence
             List<Sequence> lstSequences = new List<Sequence>();
             // Each record is taken as exactly two lines, header then bases. If the file ends right
-            // after a header, ReadLine returns null and that last Sequence gets null SeqData.
+            // after a header, ReadLine returns null and that last Sequence gets null SeqData. The
+            // file is opened for reading only and shared, so a read-only file or one open in
+            // another program can be read.
             try
             {
-                using (FileStream fs = File.Open(filename, FileMode.Open))
+                using (FileStream fs = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 using (BufferedStream bs = new BufferedStream(fs))
                 using (StreamReader sr = new StreamReader(bs))
                 {
@@ -197,7 +199,7 @@ namespace PribeVio
             try
             {
                 //we only need the data for FastA files with this function. No need for Fasta.qual files
-                FileStream fs = File.Open(FastAFilename, FileMode.Open);
+                FileStream fs = File.Open(FastAFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 BufferedStream bs = new BufferedStream(fs);
                 StreamReader sr = new StreamReader(bs);
                 string line;
@@ -270,7 +272,7 @@ namespace PribeVio
                 // A fastq record spans four lines: a header, the bases, a "+" separator and the
                 // qualities. Only the header is parsed here; the bases and qualities are kept as
                 // read.
-                using (FileStream fs = File.Open(filename, FileMode.Open))
+                using (FileStream fs = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 using (BufferedStream bs = new BufferedStream(fs))
                 using (StreamReader sr = new StreamReader(bs))
                 {
@@ -357,10 +359,9 @@ namespace PribeVio
             else if (strDelimiters.Length == 3)//which will be ion_torrent
             {
                 seqid.IonTRunID = strDelimiters[0];
-                // Here the second token is stored as the column coordinate and the third as the
-                // row, while SeqDef keeps the tokens in input order.
-                seqid.IonTColCoord = strDelimiters[1];
-                seqid.IonTRowCoord = strDelimiters[2];
+                // The second token is the row and the third the column, as in GetSeqID.
+                seqid.IonTRowCoord = strDelimiters[1];
+                seqid.IonTColCoord = strDelimiters[2];
                 strDef = string.Format("{0}:{1}:{2}", strDelimiters[0], strDelimiters[1], strDelimiters[2]);
             }
             else if (strDelimiters.Length == 11)//which will be illumina
@@ -446,6 +447,7 @@ namespace PribeVio
             else
             {
                 // Barcodes are tried in list order, and a direct prefix match ends the search.
+                bool found = false;
                 foreach (Barcode barcode in lstBarcode)
                 {
                     if (seq.SeqData.StartsWith(barcode.BarcodeSequence))
@@ -460,17 +462,20 @@ namespace PribeVio
                     {
                         foreach (char c in new char[] { 'A', 'C', 'G', 'T' })
                         {
-                            // TrimStart removes every leading N, not just the first, and then one
-                            // candidate base is put back. For example, "NNACG" tried with 'G'
-                            // becomes "GACG". The break leaves only this inner loop, so later
-                            // barcodes are still tried and can replace the assignment.
-                            string tmpData = c + seq.SeqData.TrimStart('N');
+                            // Only the first base is replaced, so "NNACG" tried with 'G' becomes
+                            // "GNACG". The first barcode that matches ends the whole search.
+                            string tmpData = c + seq.SeqData.Substring(1);
                             if (tmpData.StartsWith(barcode.BarcodeSequence))
                             {
                                 seq.Barcode = barcode.BarcodeSequence;
                                 seq.SampleName = barcode.SampleId;
+                                found = true;
                                 break;
                             }
+                        }
+                        if (found)
+                        {
+                            break;
                         }
                     }
                 }

@@ -181,7 +181,8 @@ namespace PribeVio
             List<Tuple<string, int>> lstBadSequences = new List<Tuple<string, int>>();
             for (int i = 0; i < sequence.Length; i++)
             {
-                // Matching is case-sensitive, so lowercase bases are also collected as codes.
+                // Matching is case-sensitive, so lowercase bases are also collected; GetReplacements
+                // keeps them as they are.
                 if (!codes.Contains(sequences[i]))
                 {
                     Tuple<string, int> tpl = Tuple.Create(sequences[i].ToString(), i);
@@ -193,8 +194,8 @@ namespace PribeVio
 
         /// <summary>
         /// Returns the shared list itself, not a copy. A character with no case, such as a
-        /// lowercase base or a dash, gets an empty list. ReplaceBadChars then yields nothing for
-        /// it, which empties the whole result of BuildReplacementSequences.
+        /// lowercase base or a dash, gets a new one-item list that keeps the character, so it
+        /// passes through BuildReplacementSequences unchanged.
         /// </summary>
         private List<Replacer> GetReplacements(string nucleotide)
         {
@@ -233,6 +234,9 @@ namespace PribeVio
                     break;
                 case "N":
                     lstNucleotide = N;
+                    break;
+                default:
+                    lstNucleotide.Add(new Replacer { Code = nucleotide, Replaces = nucleotide });
                     break;
             }
             return lstNucleotide;

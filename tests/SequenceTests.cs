@@ -4,6 +4,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
 using PribeVio;
 using Xunit;
 
@@ -63,6 +64,11 @@ namespace PribeVio.Tests
             Sequence seq = reader.ReadFastqDataFile(path)[0];
             Assert.Equal(read, seq.SeqData);
             Assert.Equal(qual, seq.SeqQuality);
+            // A file that another program holds open is still read.
+            using (File.OpenRead(path))
+            {
+                Assert.Single(reader.ReadFastqDataFile(path));
+            }
 
             // Found on the reverse complement, which then replaces the bases; qualities reverse.
             reader.GetFastQSeqBarcodes(seq, barcodes);
@@ -119,8 +125,8 @@ namespace PribeVio.Tests
             Assert.Equal("movie/42/0_100", seq.SeqDef);
 
             seq = Sequence.MakeSeq("RUN1:12:34", "R1");
-            Assert.Equal("12", seq.seqID.IonTColCoord);
-            Assert.Equal("34", seq.seqID.IonTRowCoord);
+            Assert.Equal("12", seq.seqID.IonTRowCoord);
+            Assert.Equal("34", seq.seqID.IonTColCoord);
 
             Assert.Null(Sequence.MakeSeq("a:b", "R1").SeqDef);
         }

@@ -37,6 +37,8 @@ namespace PribeVio.Tests
             Assert.Equal("AAA", expanded[0]);
             Assert.Equal("AGT", expanded[7]);
             Assert.Equal(new[] { "ACGT" }, cleanup.BuildReplacementSequences("ACGT"));
+            // A character that is no code, such as a lowercase base, is kept.
+            Assert.Equal(new[] { "AcA", "AcC", "AcG", "AcT" }, cleanup.BuildReplacementSequences("AcN"));
         }
 
         [Fact]
