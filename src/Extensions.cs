@@ -130,6 +130,11 @@ namespace PribeVio
                 }
                 i++;
             }
+            // An index at or past the page count is never reached above, so the page goes last.
+            if (!tabCtrl.TabPages.Contains(tabPage))
+            {
+                tabCtrl.TabPages.Add(tabPage);
+            }
         }
 
         #endregion
@@ -215,7 +220,7 @@ namespace PribeVio
             long i = 0;
             FileStream fs = new FileStream(fi.FullName,
 
-                             FileMode.Open);
+                             FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             BufferedStream bs = new BufferedStream(fs);
             StreamReader sr = new StreamReader(bs);
 
@@ -234,9 +239,10 @@ namespace PribeVio
         /// <summary>
         /// GetFiles treats fileName as a search pattern, so the exact Name comparison keeps pattern
         /// matches from counting. Subfolders are searched only when the current folder has no exact
-        /// match. A non-null fi skips the search entirely.
+        /// match. A non-null fi skips the search entirely. The match, or else fi as given, is
+        /// returned, and once a subfolder returns a match the later ones return it unchanged.
         /// </summary>
-        public static void FindFile(this FileInfo fi, DirectoryInfo diStartDir, string fileName)
+        public static FileInfo FindFile(this FileInfo fi, DirectoryInfo diStartDir, string fileName)
         {
             if (fi == null)
             {
@@ -252,18 +258,19 @@ namespace PribeVio
                 {
                     foreach (DirectoryInfo subDi in diStartDir.GetDirectories())
                     {
-                        FindFile(fi, subDi, fileName);
+                        fi = FindFile(fi, subDi, fileName);
                     }
                 }
             }
-
+            return fi;
         }
         /// <summary>
         /// With useWildcard, a leading '*' means a suffix match, a trailing '*' a prefix match, and
         /// a '*' in the middle both. Example: "R1*.gz" needs a name that starts with "R1" and ends
         /// with ".gz". A lone "*" matches the first file, because trimming leaves an empty suffix.
+        /// The match is returned as in the exact-name overload.
         /// </summary>
-        public static void FindFile(this FileInfo fi, DirectoryInfo diStartDir, string fileName, bool useWildcard)
+        public static FileInfo FindFile(this FileInfo fi, DirectoryInfo diStartDir, string fileName, bool useWildcard)
         {
             if (fi == null)
             {
@@ -311,9 +318,9 @@ namespace PribeVio
                     {
                         foreach (DirectoryInfo subDi in diStartDir.GetDirectories())
                         {
-                            FindFile(fi, subDi, fileName, useWildcard);
+                            fi = FindFile(fi, subDi, fileName, useWildcard);
                         }
-                        return;
+                        return fi;
                     }
                 }
                 else
@@ -332,12 +339,12 @@ namespace PribeVio
                     {
                         foreach (DirectoryInfo subDi in diStartDir.GetDirectories())
                         {
-                            FindFile(fi, subDi, fileName, useWildcard);
+                            fi = FindFile(fi, subDi, fileName, useWildcard);
                         }
                     }
                 }
             }
-
+            return fi;
         }
 
 
@@ -347,9 +354,10 @@ namespace PribeVio
 
         /// <summary>
         /// Looks for an exact name among the immediate subfolders of diStartDir. Only when none
-        /// matches does it go into each subfolder in turn.
+        /// matches does it go into each subfolder in turn. The match, or else di as given, is
+        /// returned.
         /// </summary>
-        public static void FindDirectory(this DirectoryInfo di, DirectoryInfo diStartDir, string DirName)
+        public static DirectoryInfo FindDirectory(this DirectoryInfo di, DirectoryInfo diStartDir, string DirName)
         {
             if (di == null)
             {
@@ -365,17 +373,17 @@ namespace PribeVio
                 {
                     foreach (DirectoryInfo subDir in diStartDir.GetDirectories())
                     {
-                        FindDirectory(di, subDir, DirName);
+                        di = FindDirectory(di, subDir, DirName);
                     }
                 }
             }
-
+            return di;
         }
         /// <summary>
         /// The wildcard branch applies the same prefix, suffix and middle '*' rules as the wildcard
-        /// FindFile.
+        /// FindFile, and the match is returned as in the exact-name overload.
         /// </summary>
-        public static void FindDirectory(this DirectoryInfo di, DirectoryInfo diStartDir, string DirName, bool useWildcard)
+        public static DirectoryInfo FindDirectory(this DirectoryInfo di, DirectoryInfo diStartDir, string DirName, bool useWildcard)
         {
             if (di == null)
             {
@@ -421,9 +429,9 @@ namespace PribeVio
                     {
                         foreach (DirectoryInfo subDi in diStartDir.GetDirectories())
                         {
-                            FindDirectory(di, subDi, DirName, useWildcard);
+                            di = FindDirectory(di, subDi, DirName, useWildcard);
                         }
-                        return;
+                        return di;
                     }
                 }
                 else
@@ -436,16 +444,16 @@ namespace PribeVio
                         if (Dir.Name == DirName)
                         {
                             di = Dir;
-                            return;
+                            return di;
                         }
                         if (di == null)
                         {
-                            FindDirectory(di, Dir, DirName, useWildcard);
+                            di = FindDirectory(di, Dir, DirName, useWildcard);
                         }
                     }
                 }
             }
-            return;
+            return di;
         }
 
         #endregion

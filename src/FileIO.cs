@@ -48,6 +48,7 @@ namespace PribeVio
             {
                 filePath = GetFilePath.FileName;
             }
+            GetFilePath.Dispose();
 
 
             // Cancel leaves filePath null, so the caller gets null rather than a FileInfo.
@@ -72,6 +73,7 @@ namespace PribeVio
             {
                 folderPath = GetFilePath.SelectedPath;
             }
+            GetFilePath.Dispose();
 
             // Cancel leaves folderPath null, so the caller gets null rather than a DirectoryInfo.
             if (string.IsNullOrEmpty(folderPath))

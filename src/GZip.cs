@@ -1,11 +1,11 @@
 /*
  * Decompresses a gzip file that may hold several members one after another, writing the text to a
  * file named by removing ".gz". ReadGZFile loads the whole file and splits it wherever the file's
- * first ten bytes appear again. ReadCompressedFile then parses each piece's header, strips the
- * eight-byte footer and inflates the body with DeflateStream. It appends the result as ASCII to
- * one writer and sets GlobalValues.Progress after each piece. The header and extra-field values
- * sit in public fields that each member overwrites. The CRC-32 helpers build their lookup table
- * the first time they are used.
+ * first ten bytes appear again, the modification time aside. ReadCompressedFile then parses each
+ * piece's header, strips the eight-byte footer and inflates the body with DeflateStream. It
+ * appends the result as ASCII to one writer and sets GlobalValues.Progress after each piece. The
+ * header and extra-field values sit in public fields that each member overwrites. The CRC-32
+ * helpers build their lookup table the first time they are used.
  */
 using System;
 using System.IO;
@@ -13,6 +13,7 @@ using System.IO.Compression;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace PribeVio
 {
@@ -46,15 +47,21 @@ namespace PribeVio
 
         public string ReadCompressedFile()
         {
-            // Every ".gz" in the path is removed, so "reads.fastq.gz" becomes "reads.fastq", and
-            // an existing file there is overwritten. outputPath is copied here because the
-            // file-name parsing below appends to strFilename.
-            strFilename = strGzFile.Replace(".gz", "");
+            // Every ".gz" in the path is removed, in any letter case, so "reads.fastq.gz" becomes
+            // "reads.fastq", and an existing file there is overwritten. outputPath is copied here
+            // because the file-name parsing below appends to strFilename.
+            strFilename = Regex.Replace(strGzFile, @"\.gz", "", RegexOptions.IgnoreCase);
             string outputPath = strFilename;
+            // A path without ".gz" would name the input itself, which the writer would empty.
+            if (strFilename == strGzFile)
+            {
+                throw new ArgumentException("The path has no .gz to remove: " + strGzFile);
+            }
 
+            // The input is read before the output is opened, so a failed read leaves nothing open.
+            var gzList = ReadGZFile();
             StreamWriter outFile = new StreamWriter(strFilename);
             outFile.NewLine = "\n";
-            var gzList = ReadGZFile();
             FileDataLength = 0;
             int total = 0;
             foreach (var gzbuf in gzList)
@@ -143,12 +150,19 @@ namespace PribeVio
                         int nextChar = reader.PeekChar();
                         while (nextChar > 0)
                         {
-                            strComment += reader.Read();
+                            strComment += (char)reader.Read();
                             startPos++;
                             nextChar = reader.PeekChar();
                         }
-                        strComment += reader.Read();
+                        reader.Read();
                         startPos++;
+                    }
+
+                    // The two-byte header CRC comes last and is skipped.
+                    if (header.FCRC)
+                    {
+                        reader.ReadBytes(2);
+                        startPos += 2;
                     }
 
                     // What is left after the header is the compressed body plus the eight-byte
@@ -214,10 +228,13 @@ namespace PribeVio
                 catch (Exception exc)
                 {
                     string excmsg = exc.Message;
+                    // A member that cannot be read ends the call with its error, so a partial
+                    // output is never returned as complete.
+                    outFile.Close();
+                    throw;
                 }
               
             }
-          // The path is returned even when some members failed.
           outFile.Close();
             return outputPath;
         }
@@ -277,7 +294,7 @@ namespace PribeVio
         /// The first ten bytes of the file act as the member signature. A ten-byte window slides
         /// over the rest of the file, and each time it equals the signature, the bytes before the
         /// window become one member and the window starts the next. A later member is split off
-        /// only if its header matches the first one byte for byte, including the time.
+        /// when its header matches the first one byte for byte, apart from the modification time.
         /// </summary>
         private List<byte[]> ReadGZFile()
         {
@@ -286,7 +303,7 @@ namespace PribeVio
             List<byte[]> bArray = new List<byte[]>();
             List<byte> outb = new List<byte>();
             byte[] gzb = new byte[fi.Length];
-            FileStream fs = new FileStream(fi.FullName, FileMode.Open);
+            FileStream fs = new FileStream(fi.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             BufferedStream bs = new BufferedStream(fs);
             BinaryReader br = new BinaryReader(bs);
 
@@ -316,7 +333,8 @@ namespace PribeVio
                 outb.Add(b);
                 hBuff = AddToHeaderBuffer(hBuff, b);
 
-                if (hBuff.SequenceEqual(hdr))
+                // Bytes 4 to 7 hold each member's own modification time and are not compared.
+                if (hBuff.Take(4).SequenceEqual(hdr.Take(4)) && hBuff.Skip(8).SequenceEqual(hdr.Skip(8)))
                 {
                     // The last ten bytes of outb are the header just matched, so they are left out
                     // of this member and carried into the next one.
@@ -365,7 +383,7 @@ namespace PribeVio
         private byte[] GetHeader()
         {
             byte[] headerBuffer = new byte[10];
-            FileStream fs = new FileStream(strGzFile, FileMode.Open);
+            FileStream fs = new FileStream(strGzFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             BufferedStream bs = new BufferedStream(fs);
             BinaryReader br = new BinaryReader(bs);
             br.Read(headerBuffer, 0, 10);

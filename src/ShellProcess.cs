@@ -41,6 +41,12 @@ namespace PribeVio
             processStartInfo.CreateNoWindow = CreateNoWindow;
             _process.StartInfo = processStartInfo;
             _process.Start();
+            // Standard error is drained in the background, so a program that writes much to it
+            // cannot block while its output is read below.
+            if (processStartInfo.RedirectStandardError)
+            {
+                _process.BeginErrorReadLine();
+            }
             System.IO.StreamWriter processStreamWriter = _process.StandardInput;
             System.IO.StreamReader processStreamReader = _process.StandardOutput;
             processStreamWriter.AutoFlush = AutoFlushInput;
@@ -76,10 +82,17 @@ namespace PribeVio
                 };
                 process.StartInfo = startInfo;
                 process.Start();
+                // Redirected output is drained in the background, so the program cannot block on
+                // a full pipe.
+                if (startInfo.RedirectStandardOutput)
+                {
+                    process.BeginOutputReadLine();
+                }
                 // WaitForExit blocks until the program ends. true means only that it started and
                 // exited, whatever its exit code; any exception, such as a missing file, leaves
                 // false.
                 process.WaitForExit();
+                process.Dispose();
                 success = true;
 
             }

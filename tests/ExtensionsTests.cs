@@ -40,6 +40,9 @@ namespace PribeVio.Tests
                 tabs.HideTabPage(x);
                 tabs.HideTabPage(x);
                 Assert.Equal("A,B,C", Pages(tabs));
+                // An index equal to the page count puts the page last.
+                tabs.ShowTabPage(x, 3);
+                Assert.Equal("A,B,C,X", Pages(tabs));
             }
         }
 
@@ -93,6 +96,29 @@ namespace PribeVio.Tests
         {
             Assert.Equal(3, new FileInfo(TestFiles.Write(dir, "three.txt", "a\nb\nc")).GetLineCount());
             Assert.Equal(0, new FileInfo(TestFiles.Write(dir, "empty.txt", "")).GetLineCount());
+            // A file that another program holds open is still counted.
+            string path = Path.Combine(dir, "three.txt");
+            using (File.OpenRead(path))
+            {
+                Assert.Equal(3, new FileInfo(path).GetLineCount());
+            }
+        }
+
+        [Fact]
+        public void FindFileAndFindDirectoryReturnTheirMatch()
+        {
+            TestFiles.Write(dir, "a/b/target.txt", "x");
+            Directory.CreateDirectory(Path.Combine(dir, "a", "run_01"));
+            var start = new DirectoryInfo(dir);
+            FileInfo noFile = null;
+            DirectoryInfo noDir = null;
+
+            Assert.Equal(Path.Combine(dir, "a", "b", "target.txt"), noFile.FindFile(start, "target.txt").FullName);
+            Assert.Equal(Path.Combine(dir, "a", "b", "target.txt"), noFile.FindFile(start, "tar*", true).FullName);
+            Assert.Equal(Path.Combine(dir, "a", "run_01"), noDir.FindDirectory(start, "run_01").FullName);
+            Assert.Equal(Path.Combine(dir, "a", "run_01"), noDir.FindDirectory(start, "*_01", true).FullName);
+            Assert.Equal(Path.Combine(dir, "a", "run_01"), noDir.FindDirectory(start, "run_01", false).FullName);
+            Assert.Null(noFile.FindFile(start, "missing.txt"));
         }
     }
 }

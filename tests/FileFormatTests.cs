@@ -1,7 +1,11 @@
 /*
  * Jobs 11 to 13: multi-member gzip, index files and external programs.
  */
+using System;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
 using PribeVio;
 using Xunit;
 
@@ -10,6 +14,26 @@ namespace PribeVio.Tests
     public class FileFormatTests
     {
         private readonly string dir = TestFiles.NewDir();
+
+        private static byte[] Member(string text)
+        {
+            using (var ms = new MemoryStream())
+            {
+                using (var gz = new GZipStream(ms, CompressionMode.Compress))
+                {
+                    byte[] bytes = Encoding.ASCII.GetBytes(text);
+                    gz.Write(bytes, 0, bytes.Length);
+                }
+                return ms.ToArray();
+            }
+        }
+
+        private string Decompress(string name, byte[] bytes)
+        {
+            string path = Path.Combine(dir, name);
+            File.WriteAllBytes(path, bytes);
+            return File.ReadAllText(new GZip { strGzFile = path }.ReadCompressedFile());
+        }
 
         [Fact]
         public void IndexFileGzipMembersAreReadBackInOrder()
@@ -31,6 +55,37 @@ namespace PribeVio.Tests
         }
 
         [Fact]
+        public void GZipMembersWithTheirOwnHeaders()
+        {
+            // Members that differ in their modification time are all read.
+            byte[] second = Member("second\n");
+            second[4] = 9;
+            Assert.Equal("first\nsecond\n", Decompress("times.gz", Member("first\n").Concat(second).ToArray()));
+
+            // A member with a header CRC.
+            byte[] crc = Member("crc\n");
+            crc[3] |= 2;
+            Assert.Equal("crc\n", Decompress("crc.gz", crc.Take(10).Concat(new byte[] { 1, 2 }).Concat(crc.Skip(10)).ToArray()));
+
+            Assert.Equal("upper\n", Decompress("UPPER.GZ", Member("upper\n")));
+            Assert.True(File.Exists(Path.Combine(dir, "UPPER")));
+        }
+
+        [Fact]
+        public void GZipFailuresAreReported()
+        {
+            // A path without .gz would be its own output, so the input is left alone.
+            string plain = TestFiles.Write(dir, "plain.dat", "data");
+            Assert.Throws<ArgumentException>(() => new GZip { strGzFile = plain }.ReadCompressedFile());
+            Assert.Equal("data", File.ReadAllText(plain));
+
+            // A member whose deflate data is broken.
+            byte[] broken = Member("text");
+            broken[10] = 0xFF;
+            Assert.ThrowsAny<Exception>(() => Decompress("broken.gz", broken));
+        }
+
+        [Fact]
         public void IndexFileAppendsPlainText()
         {
             string path = Path.Combine(dir, "reads.idx");
@@ -49,6 +104,8 @@ namespace PribeVio.Tests
         {
             var shell = new ShellProcess();
             Assert.Equal(new[] { "hello world", "" }, shell.RunProcess("/bin/cat", "hello world"));
+            // More on standard error than a pipe holds does not block the output.
+            Assert.Equal("done", shell.RunProcess("/bin/sh", "head -c 300000 /dev/zero >&2; echo done")[0]);
         }
 
         [Fact]
@@ -57,6 +114,8 @@ namespace PribeVio.Tests
             var shell = new ShellProcess();
             Assert.True(shell.RunProcess("/bin/sh", "-c \"echo done > made.txt\"", dir));
             Assert.Equal("done\n", File.ReadAllText(Path.Combine(dir, "made.txt")));
+            // More output than a pipe holds does not block the program.
+            Assert.True(shell.RunProcess("/bin/sh", "-c \"head -c 300000 /dev/zero\"", dir));
             Assert.False(shell.RunProcess(Path.Combine(dir, "missing-program"), "", dir));
         }
     }
