@@ -220,8 +220,8 @@ namespace PribeVio
                     qualLine = inQualSR.ReadLine();
                     if (qualLine != null)
                     {
-                        fastaLine.TrimEnd('\t', '\r', '\n');
-                        qualLine.TrimEnd('\t', '\r', '\n');
+                        fastaLine = fastaLine.TrimEnd('\t', '\r', '\n');
+                        qualLine = qualLine.TrimEnd('\t', '\r', '\n');
                         // A line counts as a header only when it starts with '>' and the quality
                         // file has the identical line. Headers that differ between the files are
                         // appended to the body as ordinary lines.
@@ -310,7 +310,7 @@ namespace PribeVio
                 fastaLine = inSR.ReadLine();
                 if (fastaLine != null)
                 {
-                    fastaLine.TrimEnd('\t', '\r', '\n');
+                    fastaLine = fastaLine.TrimEnd('\t', '\r', '\n');
                     // Any line starting with '>' is a header here; no second file has to agree.
                     if (fastaLine.StartsWith(">"))
                     {
@@ -390,7 +390,7 @@ namespace PribeVio
                 qualLine = inQualSR.ReadLine();
                 if (qualLine != null)
                 {
-                    qualLine.TrimEnd('\t', '\r', '\n');
+                    qualLine = qualLine.TrimEnd('\t', '\r', '\n');
                     if (qualLine.StartsWith(">"))
                     {
                         // this is a sequence header line
@@ -758,14 +758,15 @@ namespace PribeVio
                             DataRow dr = dt.NewRow();
                             foreach (string item in items)
                             {
-                                // Decimal columns are parsed with only AllowDecimalPoint and
-                                // AllowExponent, under the current culture. "1.5E-3" parses, but a
-                                // leading sign, thousands separators or an empty cell throw
+                                // Decimal columns are parsed with AllowLeadingSign, AllowDecimalPoint
+                                // and AllowExponent, under the current culture. "-1.5E-3" parses,
+                                // but thousands separators or an empty cell throw
                                 // FormatException. Other columns take the raw text, and DataRow
                                 // converts it to the column type.
                                 if (dt.Columns[cnt].DataType == typeof(decimal))
                                 {
-                                    dr[cnt] = decimal.Parse(item, System.Globalization.NumberStyles.AllowDecimalPoint |
+                                    dr[cnt] = decimal.Parse(item, System.Globalization.NumberStyles.AllowLeadingSign |
+                                                                 System.Globalization.NumberStyles.AllowDecimalPoint |
                                                                  System.Globalization.NumberStyles.AllowExponent);
                                 }
                                 else
@@ -1212,7 +1213,7 @@ namespace PribeVio
             foreach (var dupOutcome in duplicates)
             {
                 // Get all duplicates into row array and add back to duplicates DataTable
-                criteria = string.Format("{0} = '{1}'", fieldName, dupOutcome.ToString().Replace("'", "''"));
+                criteria = string.Format("[{0}] = '{1}'", fieldName, dupOutcome.ToString().Replace("'", "''"));
                 foundRows = dt.Select(criteria);
                 foreach (DataRow drfound in foundRows)
                 {
@@ -1306,18 +1307,18 @@ namespace PribeVio
         {
             DataTable dt = new DataTable();
 
-            // The <= bound creates Rows.Count + 1 columns: one for the key and one per source row.
+            // The <= bound creates Rows.Count + 1 columns: one for the key and one per source row,
+            // each under its final name, so no placeholder name can clash with a row's value.
             for (int j = 0; j <= dtSource.Rows.Count; j++)
             {
-                dt.Columns.Add(j.ToString());
+                dt.Columns.Add(j == 0 ? Key : dtSource.Rows[j - 1].ItemArray[0].ToString());
             }
 
             dt.Columns[0].ColumnName = Key;
             for (int i = 0; i < dtSource.Rows.Count; i++)
             {
-                // Renaming throws DuplicateNameException when a row's first value repeats another,
-                // equals Key, or equals a placeholder name ("2", "3", ...) that a later column
-                // still has.
+                // The names are already set above, where a row's first value that repeats
+                // another or equals Key throws DuplicateNameException.
                 dt.Columns[i + 1].ColumnName = dtSource.Rows[i].ItemArray[0].ToString();
             }
 

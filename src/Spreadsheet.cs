@@ -66,10 +66,10 @@ namespace PribeVio
                         if (numrow > 1)
                         {
                             DataRow tempRow = dt.NewRow();
-                            // Cells fill columns by their order in the row: the k-th stored cell
-                            // goes to column k-1, whatever its reference. Descendants is
-                            // re-enumerated on every pass, so a row of n cells costs about n
-                            // squared steps.
+                            // Each cell fills the column its reference names, so an empty cell that
+                            // is not stored leaves its column DBNull; a cell with no reference goes
+                            // by its order in the row. Descendants is re-enumerated on every pass,
+                            // so a row of n cells costs about n squared steps.
                             for (int i = 1; i <= row.Descendants<Cell>().Count(); i++)
                             {
                                 Cell thiscell = row.Descendants<Cell>().ElementAt(i - 1);
@@ -77,7 +77,7 @@ namespace PribeVio
                                 // CheckRowData treats as empty.
                                 if (thiscell.CellValue != null)
                                 {
-                                    tempRow[i - 1] = GetCellValue(doc, thiscell);
+                                    tempRow[thiscell.CellReference != null ? CellReferenceToIndex(thiscell) : i - 1] = GetCellValue(doc, thiscell);
                                 }
                             }
                             // check if empty, if not add
@@ -95,11 +95,14 @@ namespace PribeVio
             catch (System.IO.IOException ex)
             {
                 // Only this HResult produces the message that the file is open in another process;
-                // any other IOException ends the method with no message, and dt keeps whatever
-                // rows were read before it.
+                // any other IOException is passed on to the caller.
                 if (ex.HResult == -2147024864)
                 {
                     System.Windows.Forms.MessageBox.Show(string.Format("{0} {1}is opened by another process.  {1}Please close that process and try again", filename, Environment.NewLine));
+                }
+                else
+                {
+                    throw;
                 }
             }
             catch (OpenXmlPackageException ex)
@@ -128,8 +131,8 @@ namespace PribeVio
                 var sstpart = wbPart.GetPartsOfType<SharedStringTablePart>().FirstOrDefault();
                 var worksheetparts = wbPart.WorksheetParts;
                 var allSheetNames = doc.WorkbookPart.Workbook.Descendants<Sheet>();
-                // Sheet names are taken in workbook order from the Sheet elements and later
-                // matched to worksheet parts by index, so the i-th part gets the i-th listed name.
+                // Sheet names are taken in workbook order from the Sheet elements, and the i-th
+                // listed sheet's part is found through its relationship id.
                 foreach (var sheetName in allSheetNames)
                 {
                     sampleLibNames.Add(sheetName.Name);
@@ -139,13 +142,15 @@ namespace PribeVio
                 // WorksheetParts on every pass.
                 for(int i = 0; i < worksheetparts.Count(); i++)
                 {
-                    var wsp = worksheetparts.ElementAt(i);
+                    var wsp = (WorksheetPart)wbPart.GetPartById(allSheetNames.ElementAt(i).Id);
                     var ws = wsp.Worksheet;
                     var sheetData = ws.GetFirstChild<SheetData>();
                     IEnumerable<Row> rows = sheetData.Descendants<Row>();
+                    List<string> sheetColumns = new List<string>();
                     foreach (Cell cell in rows.ElementAt(0))
                     {
                         string columnName = GetCellValue(doc, cell);
+                        sheetColumns.Add(columnName);
                         // Columns are merged by name across sheets: a header an earlier sheet
                         // already added is reused rather than added again, so sheets sharing
                         // headers share columns.
@@ -168,14 +173,14 @@ namespace PribeVio
                         if (numrow > 1)
                         {
                             DataRow tempRow = dt.NewRow();
-                            // As in the MetaData parser, the j-th stored cell fills column j-1 by
-                            // position, not by header name.
+                            // Each cell's position is found as in the MetaData parser and fills the
+                            // column named by this sheet's header at that position.
                             for (int j = 1; j <= row.Descendants<Cell>().Count(); j++)
                             {
                                 Cell thiscell = row.Descendants<Cell>().ElementAt(j - 1);
                                 if (thiscell.CellValue != null)
                                 {
-                                    tempRow[j - 1] = GetCellValue(doc, thiscell);
+                                    tempRow[sheetColumns[thiscell.CellReference != null ? CellReferenceToIndex(thiscell) : j - 1]] = GetCellValue(doc, thiscell);
                                 }
                             }
                             // The row is tagged with its sheet's name before the emptiness check
@@ -194,10 +199,14 @@ namespace PribeVio
             catch (System.IO.IOException ex)
             {
                 // Same handling as the MetaData parser: only this HResult shows the message, and
-                // the table keeps the rows read so far.
+                // any other IOException is passed on.
                 if (ex.HResult == -2147024864)
                 {
                     System.Windows.Forms.MessageBox.Show(string.Format("{0} {1}is opened by another process.  {1}Please close that process and try again", filename, Environment.NewLine));
+                }
+                else
+                {
+                    throw;
                 }
             }
             catch (OpenXmlPackageException ex)
@@ -318,9 +327,9 @@ namespace PribeVio
             }
             catch (Exception ex)
             {
-                // Any exception is caught and its message kept only in this local; it is not
-                // rethrown, so callers see a normal return.
+                // Any exception is passed on, so callers learn that the workbook was not written.
                 string message = ex.Message;
+                throw;
             }
 
         }
@@ -367,8 +376,9 @@ namespace PribeVio
             }
             catch (Exception ex)
             {
-                // As above, exceptions end the loop, and the message is held only in this local.
+                // As above, an exception ends the loop and is passed on to the caller.
                 string message = ex.Message;
+                throw;
             }
 
         }
@@ -380,10 +390,10 @@ namespace PribeVio
         /// <param name="sheetName">The name of the first sheet</param>
         private static void CreateSpreadSheet(string filePath, string sheetName)
         {
-            // A relative path is resolved against the application base directory; Path.Combine
-            // returns filePath unchanged when it is already rooted. Disposing the package at the
-            // end of the using block writes it to disk.
-            using (SpreadsheetDocument spreadsheet = SpreadsheetDocument.Create(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, filePath), DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook))
+            // A relative path is resolved against the working directory, as the existence check
+            // and FillData resolve it. Disposing the package at the end of the using block writes
+            // it to disk.
+            using (SpreadsheetDocument spreadsheet = SpreadsheetDocument.Create(System.IO.Path.GetFullPath(filePath), DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook))
             {
                 // Add a WorkbookPart to the document.
                 spreadsheet.AddWorkbookPart();
@@ -517,6 +527,12 @@ namespace PribeVio
                 // written when the package is closed.
                 using (SpreadsheetDocument spreadsheet = SpreadsheetDocument.Open(filepath, true))
                 {
+                    // Sheet names must be unique, so a name already in the workbook is refused
+                    // before anything is added.
+                    if (spreadsheet.WorkbookPart.Workbook.Descendants<Sheet>().Any(s => s.Name == sheetName))
+                    {
+                        throw new ArgumentException("The workbook already has a sheet named " + sheetName);
+                    }
                     // add a new work sheet part to fill with the test data
                     WorksheetPart worksheetPart = spreadsheet.WorkbookPart.AddNewPart<WorksheetPart>();
                     worksheetPart.Worksheet = new Worksheet(new DocumentFormat.OpenXml.OpenXmlElement[] { new SheetData() });
@@ -542,7 +558,9 @@ namespace PribeVio
             }
             catch (Exception ex)
             {
+                // Passed on, so the caller does not go on to fill a sheet that was never added.
                 string message = ex.Message;
+                throw;
             }
         }
 
@@ -626,8 +644,8 @@ namespace PribeVio
                         }
 
                         // The text comes from the value's ToString in the current culture; DBNull
-                        // gives an empty string.
-                        cell.CellValue = new CellValue(dsrow[col].ToString());
+                        // gives an empty string, and a Boolean is written as 1 or 0.
+                        cell.CellValue = new CellValue(dsrow[col] is bool ? ((bool)dsrow[col] ? "1" : "0") : dsrow[col].ToString());
                         newRow.AppendChild(cell);
                     }
 
@@ -647,6 +665,13 @@ namespace PribeVio
                 if (workbookPart.Workbook == null)
                 {
                     workbookPart.Workbook = new Workbook();
+                }
+                // As in AddANewSheetToAnExistingSpreadsheet, a sheet name already in the workbook
+                // is refused before anything is added.
+                if (workbookPart.Workbook.Descendants<Sheet>().Any(s => s.Name == dt.TableName))
+                {
+                    document.Dispose();
+                    throw new ArgumentException("The workbook already has a sheet named " + dt.TableName);
                 }
                 WorksheetPart worksheetPart = workbookPart.AddNewPart<WorksheetPart>();
                 SheetData sheetData_ = new SheetData();
@@ -709,7 +734,7 @@ namespace PribeVio
                             cell.DataType = CellValues.Number;
                         }
 
-                        cell.CellValue = new CellValue(dsrow[col].ToString());
+                        cell.CellValue = new CellValue(dsrow[col] is bool ? ((bool)dsrow[col] ? "1" : "0") : dsrow[col].ToString());
                         newRow.AppendChild(cell);
                     }
 

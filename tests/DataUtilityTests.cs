@@ -128,9 +128,10 @@ namespace PribeVio.Tests
             DataUtility.AppendTabFileToDataTable(ref dt, TestFiles.Write(dir, "three.txt", "a\tb\tc\nx\t1\t2\n"));
             Assert.Equal(1, dt.Rows.Count);
 
-            DataUtility.AppendTabFileToDataTable(ref dt, TestFiles.Write(dir, "two.txt", "Name\tValue\nnew\t1.5E-3\n"));
-            Assert.Equal(2, dt.Rows.Count);
+            DataUtility.AppendTabFileToDataTable(ref dt, TestFiles.Write(dir, "two.txt", "Name\tValue\nnew\t1.5E-3\nneg\t-2.5\n"));
+            Assert.Equal(3, dt.Rows.Count);
             Assert.Equal(0.0015m, dt.Rows[1]["Value"]);
+            Assert.Equal(-2.5m, dt.Rows[2]["Value"]);
         }
 
         [Fact]
@@ -190,6 +191,9 @@ namespace PribeVio.Tests
             DataTable t = DataUtility.TransposeDataTable(source, "Key");
             Assert.Equal(new[] { "Key", "s1", "s2" }, new[] { t.Columns[0].ColumnName, t.Columns[1].ColumnName, t.Columns[2].ColumnName });
             Assert.Equal(new object[] { "B", "2", "4" }, t.Rows[1].ItemArray);
+            // Row values that look like column numbers are names like any other.
+            source = Table("s", new[] { "Sample", "A" }, new object[] { "2", "1" }, new object[] { "1", "3" });
+            Assert.Equal(new object[] { "A", "1", "3" }, DataUtility.TransposeDataTable(source, "Key").Rows[0].ItemArray);
         }
 
         [Fact]

@@ -2,6 +2,7 @@
  * Jobs 18 and 19: workbooks saved by a spreadsheet program read into tables, and tables written
  * to workbooks, checked by opening the written file with the Open XML SDK.
  */
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
@@ -57,6 +58,42 @@ namespace PribeVio.Tests
             }
         }
 
+        /// <summary>
+        /// Writes a workbook whose sheets are listed in the given order but whose worksheet parts
+        /// are added in reverse. Each sheet is a name and its rows, each row "A1=text,C1=text".
+        /// </summary>
+        private static string Workbook(string path, params string[][] sheets)
+        {
+            using (var doc = SpreadsheetDocument.Create(path, DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook))
+            {
+                WorkbookPart wb = doc.AddWorkbookPart();
+                wb.Workbook = new Workbook(new Sheets());
+                var ids = new Dictionary<string, string>();
+                foreach (string[] sheet in sheets.Reverse())
+                {
+                    var data = new SheetData();
+                    for (int i = 1; i < sheet.Length; i++)
+                    {
+                        data.AppendChild(new Row(sheet[i].Split(',').Select(c => new Cell
+                        {
+                            CellReference = c.Split('=')[0],
+                            DataType = CellValues.String,
+                            CellValue = new CellValue(c.Split('=')[1])
+                        })) { RowIndex = (uint)i });
+                    }
+                    WorksheetPart part = wb.AddNewPart<WorksheetPart>();
+                    part.Worksheet = new Worksheet(data);
+                    ids[sheet[0]] = wb.GetIdOfPart(part);
+                }
+                uint sheetId = 1;
+                foreach (string[] sheet in sheets)
+                {
+                    wb.Workbook.Sheets.AppendChild(new Sheet { Id = ids[sheet[0]], SheetId = sheetId++, Name = sheet[0] });
+                }
+            }
+            return path;
+        }
+
         [Fact]
         public void ParseSpreadsheetReadsTheFirstRowAsColumnNames()
         {
@@ -68,6 +105,10 @@ namespace PribeVio.Tests
             Assert.Equal("#SampleID", dt.Columns[0].ColumnName);
             Assert.Equal(2, dt.Rows.Count);
             Assert.Equal("GTGCCAGCMGCCGCGGTAA", dt.Rows[1]["LinkerPrimerSequence"]);
+
+            // A cell that is not stored leaves its own column empty.
+            Spreadsheet.ParseSpreadsheetToDatatable(Workbook(Path.Combine(dir, "gap.xlsx"), new[] { "S", "A1=Id,B1=Name,C1=Tag", "A2=1,C2=t1" }), ref dt);
+            Assert.Equal(new object[] { "1", DBNull.Value, "t1" }, dt.Rows[0].ItemArray);
         }
 
         [Fact]
@@ -85,6 +126,21 @@ namespace PribeVio.Tests
         }
 
         [Fact]
+        public void ParseTagFileMatchesSheetsAndColumnsByName()
+        {
+            string path = Workbook(Path.Combine(dir, "tags.xlsx"),
+                new[] { "LibA", "A1=Id,B1=Name", "B2=alpha" },
+                new[] { "LibB", "A1=Name,B1=Id,C1=Date", "A2=beta,B2=2,C2=d1" });
+            DataTable dt = null;
+
+            Spreadsheet.ParseTagFileToDatatable(path, ref dt);
+
+            Assert.Equal(new[] { "Id", "Name", "LibName", "Date" }, dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(new object[] { DBNull.Value, "alpha", "LibA", DBNull.Value }, dt.Rows[0].ItemArray);
+            Assert.Equal(new object[] { "2", "beta", "LibB", "d1" }, dt.Rows[1].ItemArray);
+        }
+
+        [Fact]
         public void WriteDataTableCreatesTheFileThenAddsSheets()
         {
             string path = Path.Combine(dir, "out.xlsx");
@@ -97,6 +153,11 @@ namespace PribeVio.Tests
             Spreadsheet.WriteDataTableToSpreadsheet(path, Table("More", "c"));
             Assert.Equal(new[] { "Counts:1", "More:2" }, SheetNames(path));
             Assert.Equal(new[] { "Name,N,Ok", "c,1,False" }, Rows(path, "More"));
+
+            // A sheet name already taken, or a folder that is missing, is reported.
+            Assert.Throws<ArgumentException>(() => Spreadsheet.WriteDataTableToSpreadsheet(path, Table("More", "d")));
+            Assert.Equal(new[] { "Counts:1", "More:2" }, SheetNames(path));
+            Assert.Throws<DirectoryNotFoundException>(() => Spreadsheet.WriteDataTableToSpreadsheet(Path.Combine(dir, "no", "x.xlsx"), Table("T", "a")));
         }
 
         [Fact]
@@ -112,6 +173,7 @@ namespace PribeVio.Tests
 
             Assert.Equal(new[] { "A:1", "B:2", "C:3" }, SheetNames(path));
             Assert.Equal(new[] { "Name,N,Ok", "b,1,False" }, Rows(path, "B"));
+            Assert.Throws<DirectoryNotFoundException>(() => Spreadsheet.WriteDataSetToSpreadsheet(Path.Combine(dir, "no", "x.xlsx"), ds));
         }
 
         [Fact]
@@ -123,7 +185,10 @@ namespace PribeVio.Tests
             Spreadsheet.ExportToOxml(path, false, Table("Second", "bb"));
 
             Assert.Equal(new[] { "First:1", "Second:2" }, SheetNames(path));
-            Assert.Equal(new[] { "Name,N,Ok", "bb,2,True" }, Rows(path, "Second"));
+            // Booleans are stored as 1 and 0.
+            Assert.Equal(new[] { "Name,N,Ok", "bb,2,1" }, Rows(path, "Second"));
+            Assert.Throws<ArgumentException>(() => Spreadsheet.ExportToOxml(path, false, Table("Second", "c")));
+            Assert.Equal(new[] { "First:1", "Second:2" }, SheetNames(path));
             using (var doc = SpreadsheetDocument.Open(path, false))
             {
                 Cell[] cells = doc.WorkbookPart.WorksheetParts.First().Worksheet.Descendants<Row>().ElementAt(1).Elements<Cell>().ToArray();
