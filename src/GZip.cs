@@ -334,7 +334,8 @@ namespace PribeVio
                 hBuff = AddToHeaderBuffer(hBuff, b);
 
                 // Bytes 4 to 7 hold each member's own modification time and are not compared.
-                if (hBuff.Take(4).SequenceEqual(hdr.Take(4)) && hBuff.Skip(8).SequenceEqual(hdr.Skip(8)))
+                if (hBuff[0] == hdr[0] && hBuff[1] == hdr[1] && hBuff[2] == hdr[2] && hBuff[3] == hdr[3]
+                    && hBuff[8] == hdr[8] && hBuff[9] == hdr[9])
                 {
                     // The last ten bytes of outb are the header just matched, so they are left out
                     // of this member and carried into the next one.
