@@ -1308,18 +1308,11 @@ namespace PribeVio
             DataTable dt = new DataTable();
 
             // The <= bound creates Rows.Count + 1 columns: one for the key and one per source row,
-            // each under its final name, so no placeholder name can clash with a row's value.
+            // each under its final name, so no placeholder name can clash with a row's value. A
+            // row's first value that repeats another or equals Key throws DuplicateNameException.
             for (int j = 0; j <= dtSource.Rows.Count; j++)
             {
                 dt.Columns.Add(j == 0 ? Key : dtSource.Rows[j - 1].ItemArray[0].ToString());
-            }
-
-            dt.Columns[0].ColumnName = Key;
-            for (int i = 0; i < dtSource.Rows.Count; i++)
-            {
-                // The names are already set above, where a row's first value that repeats
-                // another or equals Key throws DuplicateNameException.
-                dt.Columns[i + 1].ColumnName = dtSource.Rows[i].ItemArray[0].ToString();
             }
 
             for (int i = 1; i < dtSource.Columns.Count; i++)
