@@ -3,9 +3,7 @@
  */
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
 using PribeVio;
 using Xunit;
 
@@ -15,17 +13,17 @@ namespace PribeVio.Tests
     {
         private readonly string dir = TestFiles.NewDir();
 
-        private static byte[] Member(string text)
+        /// <summary>
+        /// One gzip member holding text, written through IdxFile.
+        /// </summary>
+        private byte[] Member(string text)
         {
-            using (var ms = new MemoryStream())
-            {
-                using (var gz = new GZipStream(ms, CompressionMode.Compress))
-                {
-                    byte[] bytes = Encoding.ASCII.GetBytes(text);
-                    gz.Write(bytes, 0, bytes.Length);
-                }
-                return ms.ToArray();
-            }
+            string path = Path.Combine(dir, Guid.NewGuid().ToString("N") + ".gz");
+            IdxFile idx = new IdxFile();
+            idx.SetFS(path, true);
+            idx.sw.Write(text);
+            idx.Dispose();
+            return File.ReadAllBytes(path);
         }
 
         private string Decompress(string name, byte[] bytes)
