@@ -488,7 +488,7 @@ namespace PribeVio
             if (doublebarcoded)
             {
                 int i2 = sampleList[0].revBarcode.Length;
-                rd.fwdBarcode = testForFrowardBarcode(sequence);
+                rd.fwdBarcode = TestForForwardBarcode(sequence);
                 rd.revBarcode = TestForReverseBarcode(sequence, rd.fwdBarcode);
                 if (!String.IsNullOrEmpty(rd.fwdBarcode))
                 {
@@ -502,7 +502,7 @@ namespace PribeVio
             }
             else
             {
-                string fwdbc = testForFrowardBarcode(sequence);
+                string fwdbc = TestForForwardBarcode(sequence);
 
                 barcodes.Add(fwdbc);
 
@@ -532,7 +532,7 @@ namespace PribeVio
             if (doublebarcoded)
             {
                 int i2 = dt.Rows[0].Field<string>("ReverseBarcode").Length;
-                rd.fwdBarcode = testForFrowardBarcode(sequence, dt,linkerprimers, reverseprimers);
+                rd.fwdBarcode = TestForForwardBarcode(sequence, dt,linkerprimers, reverseprimers);
                 rd.revBarcode = TestForReverseBarcode(sequence, rd.fwdBarcode, dt,linkerprimers, reverseprimers);
                 if (!String.IsNullOrEmpty(rd.fwdBarcode))
                 {
@@ -546,7 +546,7 @@ namespace PribeVio
             }
             else
             {
-                string fwdbc = testForFrowardBarcode(sequence,dt,linkerprimers, reverseprimers);
+                string fwdbc = TestForForwardBarcode(sequence,dt,linkerprimers, reverseprimers);
 
                 barcodes.Add(fwdbc);
 
@@ -567,7 +567,7 @@ namespace PribeVio
         /// bases after it pass TestForPrimer with linkerPrimerList, otherwise "". For example,
         /// barcode ACGT and read ACGTGTGCCA send GTGCCA to the primer test.
         /// </summary>
-        private string testForFrowardBarcode(string sequence)
+        private string TestForForwardBarcode(string sequence)
         {
             bool testseq = false;
             string barcode = "";
@@ -600,7 +600,7 @@ namespace PribeVio
         /// Works like the overload above over dt's BarcodeSequence column; barcode holds each row's
         /// value as the loop goes, so the reset below is what turns a miss into "".
         /// </summary>
-        private string testForFrowardBarcode(string sequence, DataTable dt, List<string> linkerprimers, List<string> reverseprimers)
+        private string TestForForwardBarcode(string sequence, DataTable dt, List<string> linkerprimers, List<string> reverseprimers)
         {
             bool testseq = false;
             string barcode = "";
