@@ -411,8 +411,6 @@ namespace PribeVio
             // The replacement bases are tried in the order A, C, G, T, and the first that matches
             // wins; if none matches, the result is the failed T attempt. For example, NACGTTG is
             // tested as AACGTTG, then CACGTTG, and so on.
-            List<string> barcodes = new List<string>();
-           
             ReturnData rd = new ReturnData();
 
             if (sequence.StartsWith("N"))
@@ -441,8 +439,6 @@ namespace PribeVio
         /// </summary>
         public ReturnData CheckSequenceForBarcode(string sequence, DataTable dtMetadata, List<string>linkerprimers, List<string>reverseprimers)
         {
-            List<string> barcodes = new List<string>();
-
             ReturnData rd = new ReturnData();
 
             if (sequence.StartsWith("N"))
@@ -480,7 +476,6 @@ namespace PribeVio
         {
             // Both barcode searches run in double mode, and hasBarcode needs both results
             // non-empty; single mode needs only the forward barcode.
-            List<String> barcodes = new List<string>();
             int i1 = sampleList[0].fwdBarcode.Length;
             ReturnData rd = new ReturnData();
             rd.hasBarcode = false;
@@ -504,8 +499,6 @@ namespace PribeVio
             {
                 string fwdbc = TestForForwardBarcode(sequence);
 
-                barcodes.Add(fwdbc);
-
                 rd.fwdBarcode = fwdbc;
                 rd.revBarcode = "";
                 if (!String.IsNullOrEmpty(rd.fwdBarcode))
@@ -523,7 +516,6 @@ namespace PribeVio
         /// </summary>
         private ReturnData BarcodeTest(string sequence, DataTable dt, List<string> linkerprimers, List<string> reverseprimers)
         {
-            List<String> barcodes = new List<string>();
             int i1 = dt.Rows[0].Field<string>("BarcodeSequence").Length;
            
             ReturnData rd = new ReturnData();
@@ -547,8 +539,6 @@ namespace PribeVio
             else
             {
                 string fwdbc = TestForForwardBarcode(sequence,dt,linkerprimers, reverseprimers);
-
-                barcodes.Add(fwdbc);
 
                 rd.fwdBarcode = fwdbc;
                 rd.revBarcode = "";
@@ -849,8 +839,8 @@ namespace PribeVio
         {
             
             var st = new StringBuilder();
-            var x = Convert.ToInt32(ch);var
-            y = x - 33;
+            var x = Convert.ToInt32(ch);
+            var y = x - 33;
             
             st.Append(y);
             st.Append(" ");
@@ -860,7 +850,6 @@ namespace PribeVio
 
         public static char ConvertFromQual(String score)
         {
-            var st = new StringBuilder();
             char ch = '\x00';
             // A "\r\n" token maps to '\0' rather than to a score; any other non-numeric text makes
             // Convert.ToInt32 throw FormatException.
