@@ -351,7 +351,7 @@ namespace PribeVio
                     
                 }
             }
-            catch (Exception err)
+            catch (Exception)
             {
                 // The files already opened for earlier samples are closed before the error is
                 // passed on, so none is left open.

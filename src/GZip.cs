@@ -32,7 +32,6 @@ namespace PribeVio
 
         string strFilename = string.Empty;
         string strComment = string.Empty;
-        long filelength;
         long datalength;
         uint CRCTestValue;
         /// <summary>
@@ -43,7 +42,6 @@ namespace PribeVio
         byte[] CompressedDataStream;
 
         long[] crc_table = new long[256];
-        long crc;
 
         public string ReadCompressedFile()
         {
@@ -196,8 +194,7 @@ namespace PribeVio
                         // BitConverter reads in the machine's byte order, which matches gzip's
                         // little-endian fields on little-endian hardware.
                         CRCTestValue = (uint)BitConverter.ToInt32(crcFT, 0);
-                        long ft = (uint)BitConverter.ToInt32(lenFT, 0);
-                        FileDataLength += (uint)ft;
+                        FileDataLength += (uint)BitConverter.ToInt32(lenFT, 0);
                     }
                     catch (Exception footerex)
                     {
@@ -402,7 +399,7 @@ namespace PribeVio
         {
             for (int n = 0; n < 256; n++)
             {
-                long c = (long)n;
+                long c = n;
                 for (int k = 0; k < 8; k++)
                 {
                     if ((c & 1) == 1)
