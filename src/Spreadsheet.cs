@@ -294,16 +294,15 @@ namespace PribeVio
         /// <param name="dt">The datatable </param>
         public static void WriteDataTableToSpreadsheet(string filepath, DataTable dt)
         {
-            // NewSpreadsheet is true when the file already exists, and that branch adds the table
-            // as another sheet. A zero-length file is deleted and treated as absent, so
-            // CreateSpreadSheet builds it fresh.
-            bool NewSpreadsheet = System.IO.File.Exists(filepath);
-            if (NewSpreadsheet)
+            // When the file already exists, the table is added as another sheet. A zero-length
+            // file is deleted and treated as absent, so CreateSpreadSheet builds it fresh.
+            bool SpreadsheetExists = System.IO.File.Exists(filepath);
+            if (SpreadsheetExists)
             {
                 System.IO.FileInfo f = new System.IO.FileInfo(filepath);
                 if (f.Length == 0)
                 {
-                    NewSpreadsheet = false;
+                    SpreadsheetExists = false;
                     f.Delete();
                 }
             }
@@ -313,7 +312,7 @@ namespace PribeVio
                 // On both paths the sheet is created under dt.TableName before FillData runs,
                 // because FillData finds the sheet by that name and returns without writing if it
                 // is missing.
-                if (NewSpreadsheet)
+                if (SpreadsheetExists)
                 {
                     AddANewSheetToAnExistingSpreadsheet(filepath, dt.TableName);
                     FillData(filepath, dt.TableName, dt);
@@ -343,13 +342,13 @@ namespace PribeVio
         {
             // Same existence test as WriteDataTableToSpreadsheet: an empty file is deleted so the
             // first table creates the workbook.
-            bool NewSpreadsheet = System.IO.File.Exists(filepath);
-            if (NewSpreadsheet)
+            bool SpreadsheetExists = System.IO.File.Exists(filepath);
+            if (SpreadsheetExists)
             {
                 System.IO.FileInfo f = new System.IO.FileInfo(filepath);
                 if (f.Length == 0)
                 {
-                    NewSpreadsheet = false;
+                    SpreadsheetExists = false;
                     f.Delete();
                 }
             }
@@ -361,7 +360,7 @@ namespace PribeVio
                 // workbook, and B and C are added with sheet ids 2 and 3.
                 foreach (DataTable dt in ds.Tables)
                 {
-                    if (NewSpreadsheet)
+                    if (SpreadsheetExists)
                     {
                         AddANewSheetToAnExistingSpreadsheet(filepath, dt.TableName);
                         FillData(filepath, dt.TableName, dt);
@@ -370,7 +369,7 @@ namespace PribeVio
                     {
                         CreateSpreadSheet(filepath, dt.TableName);
                         FillData(filepath, dt.TableName, dt);
-                        NewSpreadsheet = true;
+                        SpreadsheetExists = true;
                     }
                 }
             }
