@@ -40,9 +40,7 @@ namespace PribeVio
                 // Opened read-only (false), so nothing is ever written back to the file.
                 var doc = SpreadsheetDocument.Open(filename, false);
                 var wbPart = doc.WorkbookPart;
-                var sstpart = wbPart.GetPartsOfType<SharedStringTablePart>().FirstOrDefault();
                 var worksheetparts = wbPart.WorksheetParts;
-                var allSheetNames = doc.WorkbookPart.Workbook.Descendants<Sheet>();
                 // Every worksheet part feeds the same table: each sheet's first row adds its
                 // columns after those already present, so a header name already in the table makes
                 // Columns.Add throw DuplicateNameException, which neither catch clause handles.
@@ -60,7 +58,7 @@ namespace PribeVio
                     }
                     foreach (Row row in rows)
                     {
-                        uint numrow = (uint)row.RowIndex;
+                        uint numrow = row.RowIndex;
                         // The header is skipped by its RowIndex rather than by position, so this
                         // relies on the header being stored as row 1.
                         if (numrow > 1)
@@ -128,7 +126,6 @@ namespace PribeVio
             {
                 var doc = SpreadsheetDocument.Open(filename, false);
                 var wbPart = doc.WorkbookPart;
-                var sstpart = wbPart.GetPartsOfType<SharedStringTablePart>().FirstOrDefault();
                 var worksheetparts = wbPart.WorksheetParts;
                 var allSheetNames = doc.WorkbookPart.Workbook.Descendants<Sheet>();
                 // Sheet names are taken in workbook order from the Sheet elements, and the i-th
@@ -169,7 +166,7 @@ namespace PribeVio
 
                     foreach (Row row in rows)
                     {
-                        uint numrow = (uint)row.RowIndex;
+                        uint numrow = row.RowIndex;
                         if (numrow > 1)
                         {
                             DataRow tempRow = dt.NewRow();
@@ -274,7 +271,7 @@ namespace PribeVio
             {
                 if (System.Char.IsLetter(c))
                 {
-                    int value = (int)c - (int)'A';
+                    int value = c - 'A';
                     cellPosition = (cellPosition + 1) * 26 + value;
                 }
                 else
@@ -595,9 +592,6 @@ namespace PribeVio
                 SheetData sheetData_ = new SheetData();
                 worksheetPart.Worksheet = new Worksheet(new OpenXmlElement[] { sheetData_ });
 
-                Bold bold = new Bold();
-                CellFormat headerFormat = new CellFormat();
-
                 Sheets sheets = document.WorkbookPart.Workbook.AppendChild<Sheets>(new Sheets());
                 Sheet sheet = new Sheet()
                 {
@@ -753,8 +747,6 @@ namespace PribeVio
         /// <param name="dt">The data to fill the sheet</param>
         private static void FillData(string path, string sheetName, DataTable dt)
         {
-            string value = string.Empty;
-
             // Open a SpreadsheetDocument based on a filepath.
             using (SpreadsheetDocument myDoc = SpreadsheetDocument.Open(path, true))
             {
@@ -900,7 +892,7 @@ namespace PribeVio
                 // 65 is the character code of A, and each letter goes in front, since the lowest
                 // digit is found first.
                 columnName = Convert.ToChar(65 + modulo).ToString() + columnName;
-                dividend = (uint)((dividend - modulo) / 26);
+                dividend = (dividend - modulo) / 26;
             }
 
             return columnName;
