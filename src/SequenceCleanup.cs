@@ -19,17 +19,17 @@ namespace PribeVio
         /// GetReplacements hands out these same lists, so a change to one changes every later
         /// expansion.
         /// </summary>
-        public List<Replacer> R; // Code = "R",    A or G))); one of A, G
-        public List<Replacer> Y; // Code = "Y",    C or T))); one of C, T
-        public List<Replacer> K; // Code = "K",    G or T))); one of G, T
-        public List<Replacer> M; // Code = "M",    A or C))); one of A, C
-        public List<Replacer> S; // Code = "S",    C or G))); one of C, G
-        public List<Replacer> W; // Code = "W",    A or T))); one of A, T
-        public List<Replacer> B; // Code = "B",    C or G or T)); one of C, G, T
-        public List<Replacer> D; // Code = "D",    A or G or T)); one of A, G, T
-        public List<Replacer> H; // Code = "H",    A or C or T)); one of A, C, T
-        public List<Replacer> V; // Code = "V",    A or C or G)); one of A, C, G
-        public List<Replacer> N; // Code = "N",    A or C or G or T)); one of A, C, G, T
+        public List<Replacer> R; // one of A, G
+        public List<Replacer> Y; // one of C, T
+        public List<Replacer> K; // one of G, T
+        public List<Replacer> M; // one of A, C
+        public List<Replacer> S; // one of C, G
+        public List<Replacer> W; // one of A, T
+        public List<Replacer> B; // one of C, G, T
+        public List<Replacer> D; // one of A, G, T
+        public List<Replacer> H; // one of A, C, T
+        public List<Replacer> V; // one of A, C, G
+        public List<Replacer> N; // one of A, C, G, T
 
         /// <summary>
         /// One option: Code is the ambiguity letter and Replaces is the single base written in its
@@ -89,7 +89,7 @@ namespace PribeVio
             W.Add(replacer);
 
 
-            //C or G or T)); one of C, G, T
+            // one of C, G, T
             B = new List<Replacer>();
             replacer.Code = "B";
             replacer.Replaces = "C";
@@ -100,7 +100,7 @@ namespace PribeVio
             B.Add(replacer);
 
 
-            // 'A or G or T)); one of A, G, T
+            // one of A, G, T
             D = new List<Replacer>();
             replacer.Code = "D";
             replacer.Replaces = "A";
@@ -111,7 +111,7 @@ namespace PribeVio
             D.Add(replacer);
 
 
-            // 'A or C or T)); one of A, C, T
+            // one of A, C, T
             H = new List<Replacer>();
             replacer.Code = "H";
             replacer.Replaces = "A";
@@ -121,7 +121,7 @@ namespace PribeVio
             replacer.Replaces = "T";
             H.Add(replacer);
 
-            // 'A or C or G)); one of A, C, G
+            // one of A, C, G
             V = new List<Replacer>();
             replacer.Code = "V";
             replacer.Replaces = "A";
@@ -131,7 +131,7 @@ namespace PribeVio
             replacer.Replaces = "G";
             V.Add(replacer);
 
-            //'A or C or G or T)); one of A, C, G, T
+            // one of A, C, G, T
             N = new List<Replacer>();
             replacer.Code = "N";
             replacer.Replaces = "A";
