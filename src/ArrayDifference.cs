@@ -37,7 +37,7 @@ namespace PribeVio
         {
             // Divides by source's length, so 2 differences in 8 characters give 25; an empty
             // source gives 0/0, which is NaN for float.
-            float p = ((float)ArrayDiffCount(source, target) / (float)source.Length) * 100.0F;
+            float p = ((float)ArrayDiffCount(source, target) / source.Length) * 100.0F;
             return p;
         }
 

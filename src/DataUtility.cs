@@ -56,7 +56,7 @@ namespace PribeVio
         {
             int intSum = 0;
             int val;
-            float floatSum = (float)0.0;
+            float floatSum = 0.0F;
             float vel;
             string temp = "";
             // IndexOf returns -1 for a name that is not in the table, and the first row's
@@ -100,7 +100,7 @@ namespace PribeVio
         {
             int intSum = 0;
             int val;
-            float floatSum = (float)0.0;
+            float floatSum = 0.0F;
             float vel;
             string temp = "";
 

@@ -201,7 +201,7 @@ namespace PribeVio
             char[] c = val.ToCharArray();
             for (int i = 0; i < c.Length; i++)
             {
-                if (c[i] == '.' || ((int)c[i] >= 48 && (int)c[i] < 58))
+                if (c[i] == '.' || (c[i] >= 48 && c[i] < 58))
                     str += c[i];
             }
             return str;

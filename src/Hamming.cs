@@ -28,7 +28,7 @@ namespace PribeVio
                            orderby h.Key descending
                            select h;
             var ham = hamGroup.ToArray();
-            float result =( (float)ham[0].Key / (float)string1.Length) * 100;
+            float result = ((float)ham[0].Key / string1.Length) * 100;
 
             return 100 - result;
         }
@@ -37,13 +37,11 @@ namespace PribeVio
         {
             // HammingDistance is already the match percentage, so the mismatch percentage is
             // what is left of 100.
-            float itemCount = 100 - HammingDistance(source, target);
-            return itemCount;
+            return 100 - HammingDistance(source, target);
         }
         public static float MatchingPercentage(string source, string target)
         {
-            float itemCount = 100 - HammingPercentage(source, target);
-            return itemCount;
+            return 100 - HammingPercentage(source, target);
         }
     }
 }
