@@ -265,7 +265,7 @@ namespace PribeVio
             DataRow lastDR = dt.NewRow();
             // This final write-out always runs, so an empty file still produces one row with a
             // null header and empty sequence and quality text.
-            lastDR.ItemArray = (new List<object> { previousHeader, sbFASTA.ToString(), "+", Converters.ConvertFaQualToFastqQuality(sbQual.ToString()) }).ToArray();
+            lastDR.ItemArray = new object[] { previousHeader, sbFASTA.ToString(), "+", Converters.ConvertFaQualToFastqQuality(sbQual.ToString()) };
             dt.Rows.Add(lastDR);
 
             // get rid fasta and qual last record
@@ -351,7 +351,7 @@ namespace PribeVio
 
             // Runs even for an empty file, producing one row with a null header and an empty
             // sequence.
-            lastDR.ItemArray = (new List<object> { previousHeader, sbFASTA.ToString() }).ToArray();
+            lastDR.ItemArray = new object[] { previousHeader, sbFASTA.ToString() };
             dt.Rows.Add(lastDR);
 
             // get rid fasta and qual last record
@@ -427,7 +427,7 @@ namespace PribeVio
             DataRow lastDR = dt.NewRow();
 
             // Writes out the last record; an empty file still yields one row with a null header.
-            lastDR.ItemArray = (new List<object> { previousHeader, sbQual.ToString() }).ToArray();
+            lastDR.ItemArray = new object[] { previousHeader, sbQual.ToString() };
             dt.Rows.Add(lastDR);
 
             // get rid fasta and qual last record

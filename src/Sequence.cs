@@ -395,16 +395,14 @@ namespace PribeVio
         public Sequence MakeSeq(Sequence seq, string sequenceline, string qualityline, List<Barcode> lstBarcode)
         {
             //populate the next line of sequence
-            Sequence tmpseq = seq;
-            // tmpseq is the same object as seq, so the caller's Sequence is modified in place as
-            // well as returned.
-            tmpseq.SeqData = sequenceline;
-            tmpseq.SeqQuality = qualityline;
+            // The caller's Sequence is modified in place as well as returned.
+            seq.SeqData = sequenceline;
+            seq.SeqQuality = qualityline;
 
             // Barcode assignment here always uses the prefix-matching path, with PRFile false.
-            GetFastASeqBarcodes(tmpseq, lstBarcode, false);
+            GetFastASeqBarcodes(seq, lstBarcode, false);
 
-            return tmpseq;
+            return seq;
         }
 
 
