@@ -17,7 +17,7 @@ namespace PribeVio
         #region File Functions
 
         /// <summary>
-        /// Returns a FileInfoReference to a file obtained from a file dialog.
+        /// Returns a FileInfo for the file chosen in a file dialog.
         /// </summary>
         /// <param name="fileType"> The file type you want to query.</param>
         /// <param name="fileExtList">The file extension(s).</param>
@@ -37,18 +37,18 @@ namespace PribeVio
                 fileExt += string.Format("(*.{0})|*.{0}|", file);
             }
             fileExt = fileExt.TrimEnd('|');
-            OpenFileDialog GetFilePath = new OpenFileDialog();
-            GetFilePath.Filter = fileExt;
+            OpenFileDialog fileDialog = new OpenFileDialog();
+            fileDialog.Filter = fileExt;
             // When CheckForExisting is false the user may type a new name, so the returned
             // FileInfo can point at a file that does not exist.
-            GetFilePath.CheckFileExists = CheckForExisting;
-            GetFilePath.InitialDirectory = initDir;
+            fileDialog.CheckFileExists = CheckForExisting;
+            fileDialog.InitialDirectory = initDir;
             // Windows Forms dialogs must be shown from a single-threaded apartment UI thread.
-            if (GetFilePath.ShowDialog() == DialogResult.OK)
+            if (fileDialog.ShowDialog() == DialogResult.OK)
             {
-                filePath = GetFilePath.FileName;
+                filePath = fileDialog.FileName;
             }
-            GetFilePath.Dispose();
+            fileDialog.Dispose();
 
 
             // Cancel leaves filePath null, so the caller gets null rather than a FileInfo.
@@ -67,13 +67,13 @@ namespace PribeVio
         {
             string folderPath = null;
 
-            FolderBrowserDialog GetFilePath = new FolderBrowserDialog();
-            GetFilePath.SelectedPath = initDir;
-            if (GetFilePath.ShowDialog() == DialogResult.OK)
+            FolderBrowserDialog folderDialog = new FolderBrowserDialog();
+            folderDialog.SelectedPath = initDir;
+            if (folderDialog.ShowDialog() == DialogResult.OK)
             {
-                folderPath = GetFilePath.SelectedPath;
+                folderPath = folderDialog.SelectedPath;
             }
-            GetFilePath.Dispose();
+            folderDialog.Dispose();
 
             // Cancel leaves folderPath null, so the caller gets null rather than a DirectoryInfo.
             if (string.IsNullOrEmpty(folderPath))
